@@ -2,7 +2,6 @@ using System.Resources;
 using System.Web.Mvc;
 using System.Web.Routing;
 using TrackIt.Application.Web.Base.Mvc;
-using TrackIt.Application.Web.Framework;
 using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Application.Web.Framework.Mvc;
 using TrackIt.Business.ChangeManagement;
@@ -12,11 +11,9 @@ using TrackIt.Core.BOM.Notification;
 using TrackIt.Core.DataAccess;
 using TrackIt.Framework.ErrorHandling;
 using TrackIt.Utility.Common;
-using TrackIt.Utility.Encryption;
 using TrackIt.Application.Web.Framework.Mvc.Attribute;
 using TrackIt.Application.Web.SelfService;
 using TrackIt.Application.Web.SelfService.Controllers;
-using TrackIt.Application.Web.SelfService.Models;
 
 namespace TrackIt.Application.Web.SelfService
 {

@@ -16,7 +16,6 @@ using TrackIt.Core.DataAccess;
 using TrackIt.Core.Credential;
 using TrackIt.Core.BOM.Administration;
 using TrackIt.Utility.Common.Logging;
-using TrackIt.Utility.Encryption;
 
 namespace TrackIt.Application.Web.SelfService.Controllers
 {

@@ -1,0 +1,134 @@
+using System;
+using System.Globalization;
+using System.Web;
+using System.Web.Mvc;
+using TrackIt.Application.Web.Base.Mvc;
+using TrackIt.Application.Web.Framework.Common;
+using TrackIt.Application.Web.Framework.Mvc;
+using TrackIt.Core.BOM.Administration;
+using TrackIt.Core.Credential;
+using TrackIt.Core.Licensing;
+using TrackIt.Core.Localization;
+using TrackIt.Core.SessionManagement;
+using TrackIt.Utility.Common.Logging;
+
+namespace TrackIt.Application.Web.Base.Controllers
+{
+    /// <summary>
+    /// The base of the site's controllers. The client session is kept in the HTTP session; JSON
+    /// actions answer { success, data } or { success: false, error }.
+    /// </summary>
+    public class TrackItController : Controller
+    {
+        private const string ClientSessionKey = "__ClientSession__";
+
+        private TrackItControllerService _service;
+        private SessionHelperBase _sessionHelper;
+
+        public ClientSession ClientSession
+        {
+            get { return (ClientSession)Session[ClientSessionKey]; }
+            protected set { Session[ClientSessionKey] = value; }
+        }
+
+        public SecurityCredentials ClientCredentials
+        {
+            get { return ClientSession == null ? null : ClientSession.Credentials; }
+        }
+
+        public SessionHelperBase SessionHelper
+        {
+            get { return _sessionHelper ?? (_sessionHelper = new SessionHelperBase(this)); }
+        }
+
+        /// <summary>
+        /// The signed-in user's language, else the default.
+        /// </summary>
+        public Localizer Localizer
+        {
+            get
+            {
+                User user = SessionHelper.User;
+                return Localization.GetLocalizer(user == null ? null : LanguagePreferenceHelper.ConvertToCultureName(user.LanguagePreference));
+            }
+        }
+
+        protected virtual bool SimpleErrorHandling
+        {
+            get { return false; }
+        }
+
+        protected string ApplicationName
+        {
+            get
+            {
+                var application = HttpContext.ApplicationInstance as TrackItMvcApplication;
+                return application == null ? null : application.Name;
+            }
+        }
+
+        protected TrackItControllerService Service
+        {
+            get { return _service ?? (_service = CreateService()); }
+        }
+
+        protected virtual TrackItControllerService CreateService()
+        {
+            return new TrackItControllerService(this);
+        }
+
+        protected static T GetRequestParam<T>(HttpRequestBase request, string name, T defaultValue)
+        {
+            string value = request[name];
+            return string.IsNullOrEmpty(value) ? defaultValue : (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+        }
+
+        protected JsonResult JsonSuccessResult(object data = null)
+        {
+            return new JsonResult { Data = new { success = true, data }, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+        }
+
+        protected JsonResult JsonErrorResult(JsonActionException exception)
+        {
+            Exception cause = exception.InnerException ?? exception;
+            object error = SimpleErrorHandling
+                ? (object)new { code = exception.ErrorCode.Code, message = exception.Message }
+                : new { code = exception.ErrorCode.Code, message = exception.Message, exceptionType = cause.GetType().FullName, stackTrace = cause.StackTrace };
+            return new JsonResult { Data = new { success = false, error }, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+        }
+
+        protected void CloseClientSession()
+        {
+            if (ClientSession != null)
+            {
+                using (SessionManagement sessionManagement = SessionManagementFactory.GetInstance())
+                {
+                    sessionManagement.CloseSession(ClientSession);
+                }
+                ClientSession = null;
+            }
+        }
+
+        /// <summary>
+        /// Validates the license; throws LicensingException when it is not valid.
+        /// </summary>
+        protected License GetLicenseInfo()
+        {
+            using (Licensing licensing = LicensingFactory.GetInstance(ClientCredentials))
+            {
+                return licensing.GetLicenseInfo();
+            }
+        }
+
+        /// <summary>
+        /// An exception that an action throws becomes the JSON error answer; one that is not a
+        /// JsonActionException is answered as an unexpected error.
+        /// </summary>
+        protected override void OnException(ExceptionContext filterContext)
+        {
+            Log.Error(filterContext.Exception, "Request {0} failed.", Request.RawUrl);
+            filterContext.Result = JsonErrorResult(filterContext.Exception as JsonActionException ?? new JsonActionException(filterContext.Exception, WebErrorCode.UnexpectedError));
+            filterContext.ExceptionHandled = true;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using TrackIt.Framework.ErrorHandling;
+
+namespace TrackIt.Application.Web.Framework.Common
+{
+    /// <summary>
+    /// Error codes of the shared web base.
+    /// </summary>
+    public sealed class WebErrorCode : ErrorCode
+    {
+        private WebErrorCode(string code)
+            : base(code)
+        {
+        }
+
+        [DefaultErrorMessage("An unexpected error occurred.")]
+        public static readonly WebErrorCode UnexpectedError = new WebErrorCode("Web.Base.001");
+    }
+}

@@ -1,0 +1,8 @@
+namespace TrackIt.Core.BOM.Administration
+{
+    public enum AuthorizationType
+    {
+        TrackIt,
+        Windows
+    }
+}

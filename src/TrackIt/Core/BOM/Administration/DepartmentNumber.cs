@@ -1,0 +1,7 @@
+namespace TrackIt.Core.BOM.Administration
+{
+    public class DepartmentNumber
+    {
+        public string Number { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace TrackIt.Core.BOM.Administration
+{
+    public enum LanguagePreference
+    {
+        Default,
+        English
+    }
+}

@@ -1,0 +1,7 @@
+namespace TrackIt.Core.BOM.Administration
+{
+    public class Location
+    {
+        public string Name { get; set; }
+    }
+}

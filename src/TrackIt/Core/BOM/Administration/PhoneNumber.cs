@@ -1,0 +1,7 @@
+namespace TrackIt.Core.BOM.Administration
+{
+    public class PhoneNumber
+    {
+        public string Number { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TrackIt.Core.BOM
+{
+    public class UserDefinedField
+    {
+        public object Value { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace TrackIt.Core.Configuration
+{
+    public static class ConfigurationFactory
+    {
+        public static Configuration GetInstance()
+        {
+            return new Configuration();
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using TrackIt.Utility.Common;
+
+namespace TrackIt.Core.Localization
+{
+    /// <summary>
+    /// Label text by number, one file a culture in App_Data (Labels.culture.txt), each line the
+    /// number, a tab and the text, then optionally a tab and a default value.
+    /// </summary>
+    public static class Localization
+    {
+        private const string DefaultCultureName = "en-US";
+
+        private static readonly Dictionary<string, Localizer> Localizers = new Dictionary<string, Localizer>();
+
+        public static Localizer GetDefaultLocalizer()
+        {
+            return GetLocalizer(DefaultCultureName);
+        }
+
+        /// <summary>
+        /// A culture that has no labels (or none given) gets the default culture's.
+        /// </summary>
+        public static Localizer GetLocalizer(string cultureName)
+        {
+            if (cultureName == null || !File.Exists(GetLabelFile(cultureName)))
+            {
+                cultureName = DefaultCultureName;
+            }
+            lock (Localizers)
+            {
+                Localizer localizer;
+                if (!Localizers.TryGetValue(cultureName, out localizer))
+                {
+                    Dictionary<int, LocalizedMetadata> labels = File.ReadAllLines(GetLabelFile(cultureName))
+                        .Select(line => line.Split('\t'))
+                        .ToDictionary(fields => int.Parse(fields[0]), fields => new LocalizedMetadata(fields[1]));
+                    localizer = new Localizer(new CultureInfo(cultureName), labels);
+                    Localizers[cultureName] = localizer;
+                }
+                return localizer;
+            }
+        }
+
+        private static string GetLabelFile(string cultureName)
+        {
+            return ApplicationPath.DataFile("Labels." + cultureName + ".txt");
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace TrackIt.Core.Security
+{
+    public enum AuthenticationType
+    {
+        TrackIt,
+        Windows
+    }
+}

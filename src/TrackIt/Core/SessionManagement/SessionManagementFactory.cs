@@ -1,0 +1,10 @@
+namespace TrackIt.Core.SessionManagement
+{
+    public static class SessionManagementFactory
+    {
+        public static SessionManagement GetInstance()
+        {
+            return new SessionManagement();
+        }
+    }
+}
