@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the site on http://127.0.0.1:$SELFSERVICE_PORT/ (8080 unless set) and runs until
-# interrupted: PostgreSQL (its data kept in .run/), fastcgi-mono-server4 and nginx.
+# interrupted: PostgreSQL (its data kept in .run/), the support website stand-in,
+# fastcgi-mono-server4 and nginx.
 set -euo pipefail
 source "$(dirname "$0")/common.sh"
 
@@ -25,6 +26,7 @@ trap stop EXIT INT TERM
 start_cluster "$RUN/pgdata" $DATABASE_PORT
 create_database $DATABASE_PORT selfservice
 
+python3 "$REPOSITORY/stubs/SupportWebsite.py" 8091 > "$RUN/support-website.log" 2>&1 &
 fastcgi-mono-server4 /applications=/:"$REPOSITORY/src/" /socket=tcp:127.0.0.1:$FASTCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
 
 cat > "$RUN/nginx.conf" <<CONFIGURATION

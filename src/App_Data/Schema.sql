@@ -23,3 +23,44 @@ CREATE TABLE users (
     is_licensed boolean NOT NULL DEFAULT true,
     locked_by text
 );
+
+CREATE TABLE announcements (
+    id serial PRIMARY KEY,
+    created_date timestamp NOT NULL DEFAULT now(),
+    created_by text NOT NULL,
+    message text NOT NULL,
+    expiration_date timestamp NOT NULL,
+    is_self_service boolean NOT NULL DEFAULT true
+);
+
+-- Requests for change: status 0 pending, 1 approved, 2 rejected; approval_workflow 0 every
+-- reviewer approves, 1 the required number of approvals, 2 the first decision decides.
+CREATE TABLE requests_for_change (
+    id serial PRIMARY KEY,
+    work_order_id integer NOT NULL,
+    approval_workflow integer NOT NULL DEFAULT 0,
+    required_number_of_approvals integer NOT NULL DEFAULT 1,
+    due_date timestamp,
+    instructions text,
+    status integer NOT NULL DEFAULT 0,
+    is_cancelled boolean NOT NULL DEFAULT false
+);
+
+-- A reviewer's decision: status 0 pending, 1 information requested, 2 approved, 3 rejected.
+CREATE TABLE decisions (
+    id serial PRIMARY KEY,
+    request_for_change_id integer NOT NULL REFERENCES requests_for_change,
+    reviewer_id integer NOT NULL REFERENCES users,
+    status integer NOT NULL DEFAULT 0,
+    is_active boolean NOT NULL DEFAULT true
+);
+
+-- A note on a decision; its category is the decision status that it went with.
+CREATE TABLE decision_notes (
+    id serial PRIMARY KEY,
+    decision_id integer NOT NULL REFERENCES decisions,
+    category integer NOT NULL,
+    text text,
+    created_by text NOT NULL,
+    created_date timestamp NOT NULL DEFAULT now()
+);

@@ -13,6 +13,7 @@ using TrackIt.Application.Web.Framework.Mvc.Attribute;
 using TrackIt.Application.Web.SelfService.Configuration;
 using TrackIt.Business.Administration;
 using TrackIt.Business.ChangeManagement;
+using TrackIt.Core.BOM;
 using TrackIt.Core.BOM.Administration;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Licensing;

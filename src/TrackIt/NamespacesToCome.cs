@@ -1,8 +1,4 @@
 // Namespaces that first-commit files import and whose types come with a later issue.
-namespace TrackIt.Business.ChangeManagement
-{
-}
-
 namespace TrackIt.Business.HelpDesk
 {
 }
@@ -12,9 +8,5 @@ namespace TrackIt.Core.BOM.HelpDesk
 }
 
 namespace TrackIt.Core.BOM.Notification
-{
-}
-
-namespace TrackIt.Application.Web.Framework.Mvc.Attribute
 {
 }

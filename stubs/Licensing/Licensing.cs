@@ -11,6 +11,11 @@ namespace TrackIt.Core.Licensing
             throw new LicensingException(LicensingErrorCode.NoValidLicense);
         }
 
+        public License GetLicense()
+        {
+            return new License();
+        }
+
         public void Dispose()
         {
         }

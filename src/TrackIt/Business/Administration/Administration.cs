@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using TrackIt.Core.BOM;
 using TrackIt.Core.BOM.Administration;
@@ -64,8 +66,70 @@ namespace TrackIt.Business.Administration
             return ReadUser(session, "lower(login_id) = lower(@p0)", loginId);
         }
 
+        public User GetUser(DBSession session, int id)
+        {
+            return ReadUser(session, "id = @p0", id);
+        }
+
+        /// <summary>
+        /// Takes the user's lock for the principal at once, unless another principal holds it:
+        /// then WasLocked is false and LockedBy names the holder.
+        /// </summary>
+        public User LockUserById(DBSession session, int id, string principalName)
+        {
+            session.Execute("UPDATE users SET locked_by = @p1 WHERE id = @p0 AND (locked_by IS NULL OR locked_by = @p1)", id, principalName);
+            User user = GetUser(session, id);
+            user.WasLocked = user.LockedBy == principalName;
+            return user;
+        }
+
+        /// <summary>
+        /// Saves the user in the session's transaction and releases its lock.
+        /// </summary>
+        public void PersistUser(DBSession session, User user)
+        {
+            session.ExecuteChange(
+                "UPDATE users SET full_name = @p1, title = @p2, employee_id = @p3, phone = @p4, fax = @p5, email = @p6, location = @p7, department = @p8, department_number = @p9, " +
+                "user_string1 = @p10, user_string2 = @p11, language_preference = @p12, authorization_type = @p13, login_id = @p14, password = @p15, domain_user = @p16, " +
+                "must_change_password = @p17, cannot_change_password = @p18, is_licensed = @p19, locked_by = NULL WHERE id = @p0",
+                user.Id, user.FullName, user.Title, user.EmployeeId, user.Phone.Number, user.Fax.Number, user.Email.Address,
+                user.Location == null ? null : user.Location.Name, user.Department == null ? null : user.Department.Name, user.DepartmentNumber == null ? null : user.DepartmentNumber.Number,
+                user.UserDefinedFields[UserDefinedFieldType.String][0].Value, user.UserDefinedFields[UserDefinedFieldType.String][1].Value,
+                (int)user.LanguagePreference, (int)user.SelfService.AuthorizationType, user.SelfService.AuthorizationInfo.Internal.UserName, user.SelfService.AuthorizationInfo.Internal.Password,
+                user.SelfService.AuthorizationInfo.Windows.DomainUser, user.SelfService.MustChangePassword, user.SelfService.CannotChangePassword, user.SelfService.IsLicensed);
+            user.LockedBy = null;
+            user.WasLocked = false;
+        }
+
+        public List<Announcement> GetAllSelfServiceAnnouncements(DBSession session)
+        {
+            return ReadAnnouncements(session, "is_self_service ORDER BY created_date DESC");
+        }
+
+        public Announcement GetAnnouncement(DBSession session, int id)
+        {
+            Announcement announcement = ReadAnnouncements(session, "is_self_service AND id = @p0", id).FirstOrDefault();
+            if (announcement == null)
+            {
+                throw new ObjectNotFoundException("Announcement", id);
+            }
+            return announcement;
+        }
+
         public void Dispose()
         {
+        }
+
+        private static List<Announcement> ReadAnnouncements(DBSession session, string condition, params object[] values)
+        {
+            return session.Query("SELECT * FROM announcements WHERE " + condition, values).AsEnumerable().Select(row => new Announcement
+            {
+                Id = (int)row["id"],
+                CreatedDate = (DateTime)row["created_date"],
+                CreatedBy = (string)row["created_by"],
+                Message = (string)row["message"],
+                ExpirationDate = (DateTime)row["expiration_date"]
+            }).ToList();
         }
 
         private static User ReadUser(DBSession session, string condition, object value)

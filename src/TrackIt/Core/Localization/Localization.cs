@@ -16,6 +16,29 @@ namespace TrackIt.Core.Localization
 
         private static readonly Dictionary<string, Localizer> Localizers = new Dictionary<string, Localizer>();
 
+        public static class ConfigurationManager
+        {
+            public static class SystemLanguageConfiguration
+            {
+                /// <summary>
+                /// The languages that have labels.
+                /// </summary>
+                public static LanguageDetailCollection SupportedLanguages
+                {
+                    get
+                    {
+                        var languages = new LanguageDetailCollection();
+                        foreach (string labelFile in Directory.GetFiles(ApplicationPath.DataFile(""), "Labels.*.txt"))
+                        {
+                            var culture = new CultureInfo(Path.GetFileNameWithoutExtension(labelFile).Substring("Labels.".Length));
+                            languages.Add(new LanguageDetail(culture.Name, culture.NativeName));
+                        }
+                        return languages;
+                    }
+                }
+            }
+        }
+
         public static Localizer GetDefaultLocalizer()
         {
             return GetLocalizer(DefaultCultureName);

@@ -24,5 +24,10 @@ namespace TrackIt.Core.Localization
         {
             return _labels[labelId].Label;
         }
+
+        public LocalizedMetadata GetLocalizedMetadata(int labelId)
+        {
+            return _labels[labelId];
+        }
     }
 }

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Specialized;
+using System.Configuration;
 using System.Globalization;
+using System.Net;
+using System.Text;
 using System.Web;
 using System.Web.Mvc;
 using TrackIt.Application.Web.Base.Mvc;
@@ -7,6 +11,7 @@ using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Application.Web.Framework.Mvc;
 using TrackIt.Core.BOM.Administration;
 using TrackIt.Core.Credential;
+using TrackIt.Core.DataAccess;
 using TrackIt.Core.Licensing;
 using TrackIt.Core.Localization;
 using TrackIt.Core.SessionManagement;
@@ -24,6 +29,14 @@ namespace TrackIt.Application.Web.Base.Controllers
 
         private TrackItControllerService _service;
         private SessionHelperBase _sessionHelper;
+
+        /// <summary>
+        /// The application's assembly version.
+        /// </summary>
+        public static Version ProductVersion
+        {
+            get { return typeof(TrackItController).Assembly.GetName().Version; }
+        }
 
         public ClientSession ClientSession
         {
@@ -51,6 +64,19 @@ namespace TrackIt.Application.Web.Base.Controllers
                 User user = SessionHelper.User;
                 return Localization.GetLocalizer(user == null ? null : LanguagePreferenceHelper.ConvertToCultureName(user.LanguagePreference));
             }
+        }
+
+        /// <summary>
+        /// Opened for the signed-in client by RequiresDBSession.
+        /// </summary>
+        public DBSession DatabaseSession { get; set; }
+
+        /// <summary>
+        /// The version of the web application that this controller belongs to.
+        /// </summary>
+        protected Version ClientVersion
+        {
+            get { return GetType().Assembly.GetName().Version; }
         }
 
         protected virtual bool SimpleErrorHandling
@@ -95,6 +121,51 @@ namespace TrackIt.Application.Web.Base.Controllers
                 ? (object)new { code = exception.ErrorCode.Code, message = exception.Message }
                 : new { code = exception.ErrorCode.Code, message = exception.Message, exceptionType = cause.GetType().FullName, stackTrace = cause.StackTrace };
             return new JsonResult { Data = new { success = false, error }, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+        }
+
+        public string FormatFieldLabel(int labelId)
+        {
+            return Localizer[labelId] + ":";
+        }
+
+        /// <summary>
+        /// Posts the error to the support website that the SupportWebsiteUrl setting names, and
+        /// returns the address that it answers.
+        /// </summary>
+        protected string PostErrorInformationToSupportWebsite(string errorId, string exceptionType, string message, string stackTrace)
+        {
+            using (var client = new WebClient())
+            {
+                var error = new NameValueCollection { { "errorId", errorId }, { "exceptionType", exceptionType }, { "message", message }, { "stackTrace", stackTrace } };
+                return Encoding.UTF8.GetString(client.UploadValues(ConfigurationManager.AppSettings["SupportWebsiteUrl"], error));
+            }
+        }
+
+        protected string GetCopyrightMessageInternal()
+        {
+            return string.Format("Copyright \u00a9 {0} {1}", DateTime.Now.Year, Localizer[7301]);
+        }
+
+        /// <summary>
+        /// The SystemCulture setting.
+        /// </summary>
+        protected CultureInfo GetSystemCulture()
+        {
+            return new CultureInfo(ConfigurationManager.AppSettings["SystemCulture"]);
+        }
+
+        protected CultureInfo GetUserCulture()
+        {
+            return Localizer.CultureInfo;
+        }
+
+        /// <summary>
+        /// The OnlineHelpUrl setting; for the user's culture, its folder of that culture.
+        /// </summary>
+        protected string GetOnlineHelpUrl(bool forUserCulture)
+        {
+            string url = ConfigurationManager.AppSettings["OnlineHelpUrl"];
+            return forUserCulture ? url + GetUserCulture().Name + "/" : url;
         }
 
         protected void CloseClientSession()

@@ -14,5 +14,8 @@ namespace TrackIt.Application.Web.Framework.Common
 
         [DefaultErrorMessage("An unexpected error occurred.")]
         public static readonly WebErrorCode UnexpectedError = new WebErrorCode("Web.Base.001");
+
+        [DefaultErrorMessage("Your session has ended. Please log in again.")]
+        public static readonly WebErrorCode SessionEnded = new WebErrorCode("Web.Base.002");
     }
 }

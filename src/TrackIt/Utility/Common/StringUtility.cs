@@ -1,0 +1,21 @@
+namespace TrackIt.Utility.Common
+{
+    public static class StringUtility
+    {
+        /// <summary>
+        /// The text without trailing white space when it is at most length long; else cut to
+        /// length with the ellipsis, at the last space up to tolerance characters before the cut.
+        /// </summary>
+        public static string Shorten(string text, int length, int tolerance, string ellipsis)
+        {
+            text = text.TrimEnd();
+            if (text.Length <= length)
+            {
+                return text;
+            }
+            int cut = length - ellipsis.Length;
+            int space = text.LastIndexOf(' ', cut, tolerance + 1);
+            return text.Substring(0, space > 0 ? space : cut).TrimEnd() + ellipsis;
+        }
+    }
+}
