@@ -36,6 +36,7 @@ error_log $RUN/nginx-error.log;
 events {
 }
 http {
+    include /etc/nginx/mime.types;
     access_log off;
     client_body_temp_path $RUN/nginx-body;
     fastcgi_temp_path $RUN/nginx-fastcgi;

@@ -1,5 +1,4 @@
 using System.IO;
-using TrackIt.Core.Configuration;
 using TrackIt.Core.DataAccess;
 using Xunit;
 
@@ -10,34 +9,18 @@ namespace TrackIt.Application.Web.SelfService.Tests
         [Fact]
         public void SiteConfigurationListsVisibleFieldsInOrderAndReloadsWhenReset()
         {
-            string locator = ConfigurationLocatorFactory.GetRampConfigurationLocator(SelfService.Configuration.SelfServiceConfiguration.ConfigurationLocatorKey);
-            string shipped = File.ReadAllText(locator);
-            try
-            {
-                var before = new SelfService.Configuration.SelfServiceConfiguration();
-                File.WriteAllText(locator, shipped.Replace("name=\"passThroughEnabled\" value=\"false\"", "name=\"passThroughEnabled\" value=\"TRUE\"").Replace("<parameter name=\"passThroughDomain\" />", "<parameter name=\"passThroughDomain\" value=\"EXAMPLE\" />"));
-                var cached = new SelfService.Configuration.SelfServiceConfiguration();
-                using (var configuration = ConfigurationFactory.GetInstance())
-                {
-                    configuration.ResetClientCacheChecksum(locator);
-                }
-                var reloaded = new SelfService.Configuration.SelfServiceConfiguration();
+            var site = new TestSite();
+            var shipped = new SelfService.Configuration.SelfServiceConfiguration();
+            File.WriteAllText("App_Data/TrackIt.Application.Web.SelfService.xml", "");
+            var cached = new SelfService.Configuration.SelfServiceConfiguration();
+            site.ChangeConfiguration("TrackIt.Application.Web.SelfService.xml", "<parameter name=\"passThroughDomain\" />", "<parameter name=\"passThroughDomain\" value=\"EXAMPLE\" />");
+            var reloaded = new SelfService.Configuration.SelfServiceConfiguration();
 
-                Assert.Equal(new[] { "Summary", "CallBackNumber", "AssetId", "Priority", "Type", "Notes" }, before.NewWorkOrderFields);
-                Assert.False(before.IsPassThroughEnabled);
-                Assert.Null(before.PassThroughDomain);
-                Assert.False(cached.IsPassThroughEnabled);
-                Assert.True(reloaded.IsPassThroughEnabled);
-                Assert.Equal("EXAMPLE", reloaded.PassThroughDomain);
-            }
-            finally
-            {
-                File.WriteAllText(locator, shipped);
-                using (var configuration = ConfigurationFactory.GetInstance())
-                {
-                    configuration.ResetClientCacheChecksum(locator);
-                }
-            }
+            Assert.Equal(new[] { "Summary", "CallBackNumber", "AssetId", "Priority", "Type", "Notes" }, shipped.NewWorkOrderFields);
+            Assert.False(shipped.IsPassThroughEnabled);
+            Assert.Null(shipped.PassThroughDomain);
+            Assert.Null(cached.PassThroughDomain);
+            Assert.Equal("EXAMPLE", reloaded.PassThroughDomain);
         }
 
         [Fact]

@@ -15,6 +15,8 @@ using System.Web.Routing;
 using System.Web.Script.Serialization;
 using Moq;
 using Newtonsoft.Json.Linq;
+using TrackIt.Core.Configuration;
+using TrackIt.Utility.Common;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -42,8 +44,17 @@ namespace TrackIt.Application.Web.SelfService.Tests
             configurationSystem.SetValue(null, testConfiguration);
         }
 
+        private static readonly Dictionary<string, string> ShippedConfigurationFiles = Directory.GetFiles(ApplicationPath.DataFile(""), "*.xml").ToDictionary(file => file, File.ReadAllText);
+
+        /// <summary>
+        /// Starts from the shipped configuration and an empty database.
+        /// </summary>
         public TestSite()
         {
+            foreach (var file in ShippedConfigurationFiles)
+            {
+                WriteConfiguration(file.Key, file.Value);
+            }
             Database.Reset();
             Session = new TestSession();
             RequestCookies = new HttpCookieCollection();
@@ -61,6 +72,21 @@ namespace TrackIt.Application.Web.SelfService.Tests
         /// The files that the next requests post, by form field.
         /// </summary>
         public Dictionary<string, HttpPostedFileBase> Files { get; private set; }
+
+        /// <summary>
+        /// Replaces the text in the shipped App_Data configuration file, and drops its cached copy.
+        /// </summary>
+        public void ChangeConfiguration(string fileName, string shippedText, string newText)
+        {
+            string file = ApplicationPath.DataFile(fileName);
+            WriteConfiguration(file, ShippedConfigurationFiles[file].Replace(shippedText, newText));
+        }
+
+        private static void WriteConfiguration(string file, string text)
+        {
+            File.WriteAllText(file, text);
+            ConfigurationFactory.GetInstance().ResetClientCacheChecksum(file);
+        }
 
         /// <summary>
         /// A controller for one request whose form and query string hold the values' properties.

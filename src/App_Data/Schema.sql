@@ -64,3 +64,25 @@ CREATE TABLE decision_notes (
     created_by text NOT NULL,
     created_date timestamp NOT NULL DEFAULT now()
 );
+
+-- Assets.
+CREATE TABLE WORKSTAT (
+    WS_NUM serial PRIMARY KEY,
+    name text NOT NULL,
+    manufacturer text,
+    model text,
+    serial_number text,
+    user_id integer REFERENCES users,
+    is_primary boolean NOT NULL DEFAULT false,
+    is_computer boolean NOT NULL DEFAULT false,
+    locked_by text
+);
+
+-- Audit requests that the audit agent stand-in records; the id is the job number.
+CREATE TABLE audit_requests (
+    id serial PRIMARY KEY,
+    asset_ids integer[] NOT NULL,
+    immediately boolean NOT NULL,
+    requested_by text,
+    requested_date timestamp NOT NULL DEFAULT now()
+);

@@ -74,7 +74,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
 			{
 				jobId = -1;
 
-				if (!GetLegacyConfiguration(bypassCache: false).ShowRunAudit)
+				if (!GetLegacyConfiguration(false).ShowRunAudit)
 				{
 					throw new JsonActionException(SelfServiceWebErrorCode.OperationNotAllowed, "AuditComputer");
 				}

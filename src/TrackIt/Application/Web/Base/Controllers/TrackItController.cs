@@ -15,6 +15,7 @@ using TrackIt.Core.DataAccess;
 using TrackIt.Core.Licensing;
 using TrackIt.Core.Localization;
 using TrackIt.Core.SessionManagement;
+using TrackIt.Framework.ErrorHandling;
 using TrackIt.Utility.Common.Logging;
 
 namespace TrackIt.Application.Web.Base.Controllers
@@ -178,6 +179,23 @@ namespace TrackIt.Application.Web.Base.Controllers
                 }
                 ClientSession = null;
             }
+        }
+
+        /// <summary>
+        /// The error page of a preview or print that failed, under the given code.
+        /// </summary>
+        protected string BuildErrorHtmlReport(Exception exception, ErrorCode errorCode, params object[] arguments)
+        {
+            return BuildErrorHtmlReport(new JsonActionException(exception, errorCode, arguments));
+        }
+
+        protected string BuildErrorHtmlReport(JsonActionException exception)
+        {
+            Log.Error(exception, "Request {0} failed.", Request.RawUrl);
+            return string.Format(
+                "<!DOCTYPE html><html><head><meta charset=\"utf-8\" /><title>{0}</title></head><body><h1>{0}</h1><p>{1}</p></body></html>",
+                HttpUtility.HtmlEncode(exception.ErrorCode.Code),
+                HttpUtility.HtmlEncode(exception.Message));
         }
 
         /// <summary>
