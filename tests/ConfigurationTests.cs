@@ -13,7 +13,7 @@ namespace TrackIt.Application.Web.SelfService.Tests
             var shipped = new SelfService.Configuration.SelfServiceConfiguration();
             File.WriteAllText("App_Data/TrackIt.Application.Web.SelfService.xml", "");
             var cached = new SelfService.Configuration.SelfServiceConfiguration();
-            site.ChangeConfiguration("TrackIt.Application.Web.SelfService.xml", "<parameter name=\"passThroughDomain\" />", "<parameter name=\"passThroughDomain\" value=\"EXAMPLE\" />");
+            site.ChangeDataFile("TrackIt.Application.Web.SelfService.xml", "<parameter name=\"passThroughDomain\" />", "<parameter name=\"passThroughDomain\" value=\"EXAMPLE\" />");
             var reloaded = new SelfService.Configuration.SelfServiceConfiguration();
 
             Assert.Equal(new[] { "Summary", "CallBackNumber", "AssetId", "Priority", "Type", "Notes" }, shipped.NewWorkOrderFields);

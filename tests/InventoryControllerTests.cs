@@ -52,7 +52,7 @@ namespace TrackIt.Application.Web.SelfService.Tests
             var computer = _site.InvokeJson<InventoryController>("AuditComputer", new { id = computerId });
             var monitor = _site.InvokeJson<InventoryController>("AuditComputer", new { id = monitorId });
             var others = _site.InvokeJson<InventoryController>("AuditComputer", new { id = othersId });
-            _site.ChangeConfiguration("TrackItConfig.xml", "\"showRunAudit\" value=\"true\"", "\"showRunAudit\" value=\"false\"");
+            _site.ChangeDataFile("TrackItConfig.xml", "\"showRunAudit\" value=\"true\"", "\"showRunAudit\" value=\"false\"");
             var hidden = _site.InvokeJson<InventoryController>("AuditComputer", new { id = computerId });
 
             Assert.Equal((int)Database.Scalar("SELECT id FROM audit_requests WHERE asset_ids = @p0", new Npgsql.NpgsqlParameter("p0", new[] { computerId })), (int)computer["data"]["JobId"]);

@@ -44,16 +44,20 @@ namespace TrackIt.Application.Web.SelfService.Tests
             configurationSystem.SetValue(null, testConfiguration);
         }
 
-        private static readonly Dictionary<string, string> ShippedConfigurationFiles = Directory.GetFiles(ApplicationPath.DataFile(""), "*.xml").ToDictionary(file => file, File.ReadAllText);
+        private static readonly Dictionary<string, string> ShippedDataFiles = Directory.GetFiles(ApplicationPath.DataFile("")).ToDictionary(file => file, File.ReadAllText);
 
         /// <summary>
-        /// Starts from the shipped configuration and an empty database.
+        /// Starts from the shipped App_Data files, no stored files and an empty database.
         /// </summary>
         public TestSite()
         {
-            foreach (var file in ShippedConfigurationFiles)
+            if (Directory.Exists("Files"))
             {
-                WriteConfiguration(file.Key, file.Value);
+                Directory.Delete("Files", true);
+            }
+            foreach (var file in ShippedDataFiles)
+            {
+                WriteDataFile(file.Key, file.Value);
             }
             Database.Reset();
             Session = new TestSession();
@@ -73,16 +77,25 @@ namespace TrackIt.Application.Web.SelfService.Tests
         /// </summary>
         public Dictionary<string, HttpPostedFileBase> Files { get; private set; }
 
-        /// <summary>
-        /// Replaces the text in the shipped App_Data configuration file, and drops its cached copy.
-        /// </summary>
-        public void ChangeConfiguration(string fileName, string shippedText, string newText)
+        public void PostFile(string field, string fileName, string content)
         {
-            string file = ApplicationPath.DataFile(fileName);
-            WriteConfiguration(file, ShippedConfigurationFiles[file].Replace(shippedText, newText));
+            var file = new Mock<HttpPostedFileBase>();
+            file.Setup(f => f.FileName).Returns(fileName);
+            file.Setup(f => f.ContentLength).Returns(content.Length);
+            file.Setup(f => f.InputStream).Returns(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content)));
+            Files[field] = file.Object;
         }
 
-        private static void WriteConfiguration(string file, string text)
+        /// <summary>
+        /// Replaces the text in the shipped App_Data file, and drops its cached copy.
+        /// </summary>
+        public void ChangeDataFile(string fileName, string shippedText, string newText)
+        {
+            string file = ApplicationPath.DataFile(fileName);
+            WriteDataFile(file, ShippedDataFiles[file].Replace(shippedText, newText));
+        }
+
+        private static void WriteDataFile(string file, string text)
         {
             File.WriteAllText(file, text);
             ConfigurationFactory.GetInstance().ResetClientCacheChecksum(file);

@@ -34,7 +34,7 @@ CREATE TABLE announcements (
 );
 
 -- Requests for change: status 0 pending, 1 approved, 2 rejected; approval_workflow 0 every
--- reviewer approves, 1 the required number of approvals, 2 the first decision decides.
+-- active reviewer approves, 1 the required number of approvals.
 CREATE TABLE requests_for_change (
     id serial PRIMARY KEY,
     work_order_id integer NOT NULL,
@@ -85,4 +85,76 @@ CREATE TABLE audit_requests (
     immediately boolean NOT NULL,
     requested_by text,
     requested_date timestamp NOT NULL DEFAULT now()
+);
+
+CREATE TABLE technicians (
+    id serial PRIMARY KEY,
+    name text NOT NULL,
+    rate numeric(10, 2) NOT NULL DEFAULT 0
+);
+
+-- Work orders: incidents and assignments, with their user-defined fields in fixed slots.
+CREATE TABLE TASKS (
+    WOID serial PRIMARY KEY,
+    is_assignment boolean NOT NULL DEFAULT false,
+    summary text,
+    requestor_id integer REFERENCES users,
+    requestor_phone text,
+    asset_id integer,
+    priority text,
+    type text,
+    sub_type text,
+    category text,
+    status text NOT NULL DEFAULT 'Open',
+    is_closed boolean NOT NULL DEFAULT false,
+    assigned_technician text,
+    closed_by text,
+    charge numeric(10, 2) NOT NULL DEFAULT 0,
+    open_date timestamp NOT NULL DEFAULT now(),
+    completion_date timestamp,
+    last_modified_by text,
+    last_modified_date timestamp,
+    locked_by text,
+    udf_date1 timestamp, udf_date2 timestamp, udf_date3 timestamp, udf_date4 timestamp,
+    udf_text1 text, udf_text2 text, udf_text3 text, udf_text4 text, udf_text5 text, udf_text6 text,
+    udf_lookup1 text, udf_lookup2 text, udf_lookup3 text, udf_lookup4 text,
+    udf_lookup5 text, udf_lookup6 text, udf_lookup7 text, udf_lookup8 text,
+    udf_numeric1 double precision,
+    udf_int1 integer
+);
+
+-- kind: 0 issue description, 1 technician, 2 resolution, 3 e-mail message; message_state 0
+-- none, 1 failed; recipient_type 0 e-mail, 1 fax, 2 phone.
+CREATE TABLE work_order_notes (
+    id serial PRIMARY KEY,
+    work_order_id integer NOT NULL REFERENCES TASKS,
+    kind integer NOT NULL,
+    text text,
+    is_private boolean NOT NULL DEFAULT false,
+    category text,
+    created_by text NOT NULL,
+    created_date timestamp NOT NULL DEFAULT now(),
+    message_state integer NOT NULL DEFAULT 0,
+    recipient_type integer,
+    is_text_message boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE work_order_attachments (
+    id serial PRIMARY KEY,
+    work_order_id integer NOT NULL REFERENCES TASKS,
+    name text NOT NULL,
+    size integer NOT NULL,
+    created_by text,
+    creation_date timestamp NOT NULL DEFAULT now(),
+    last_modified_by text,
+    last_modified_date timestamp NOT NULL DEFAULT now(),
+    UNIQUE (work_order_id, name)
+);
+
+CREATE TABLE work_order_activities (
+    id serial PRIMARY KEY,
+    work_order_id integer NOT NULL REFERENCES TASKS,
+    activity integer NOT NULL,
+    recorded_by text,
+    recorded_date timestamp NOT NULL DEFAULT now()
 );

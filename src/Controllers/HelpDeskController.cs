@@ -18,18 +18,15 @@ using TrackIt.Utility.Common;
 using TrackIt.Utility.Common.Logging;
 using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Application.Web.Framework.Mvc.Attribute;
-using TrackIt.Application.Web.Framework.Common.ReportHelper;
 using TrackIt.Application.Web.Base.Controllers;
 using TrackIt.Framework.ErrorHandling;
 using TrackIt.Application.Web.SelfService.Configuration;
-using TrackIt.Application.Web.SelfService.Models.Common;
 using TrackIt.Application.Web.SelfService.Models.HelpDesk;
 using TrackIt.Business.Administration;
 using TrackIt.Business.HelpDesk;
 using TrackIt.Business.ChangeManagement;
 using TrackIt.Business.Inventory;
 using TrackIt.Core.FileStorage;
-using TrackIt.Application.Web.Base.Controllers.Configuration;
 using TrackIt.Core.Credential;
 
 namespace TrackIt.Application.Web.SelfService.Controllers
@@ -284,7 +281,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                     WorkOrder workOrder = GetWorkOrderForRequestForChange(id);
                     EditWorkOrderDTO result = new EditWorkOrderDTO(workOrder);
 
-                    StringList fieldsToExport = new SelfServiceConfiguration().RequestForChangeWorkOrderFields;
+                    StringList fieldsToExport = GetConfiguration(false).RequestForChangeWorkOrderFields;
                     foreach (string fieldName in fieldsToExport)
                     {
                         result.Add(workOrderService.GetPrintRecordProperty(fieldName, workOrder, false));

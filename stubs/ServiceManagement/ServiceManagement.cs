@@ -19,7 +19,7 @@ namespace TrackIt.Core.ServiceManagement
         {
             using (DBSession session = DBSession.OpenNew(_credentials).Connect())
             {
-                return (int)session.ExecuteScalar(
+                return (int)session.Execute(
                     "INSERT INTO audit_requests (asset_ids, immediately, requested_by) VALUES (@p0, @p1, @p2) RETURNING id",
                     assetIds, immediately, _credentials.PrincipalName);
             }

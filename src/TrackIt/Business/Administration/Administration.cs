@@ -36,7 +36,7 @@ namespace TrackIt.Business.Administration
         {
             using (DBSession session = DBSession.OpenNew(_credentials).Connect())
             {
-                return (long)session.ExecuteScalar("SELECT count(*) FROM users WHERE lower(login_id) = lower(@p0)", loginId) == 0;
+                return (long)session.Execute("SELECT count(*) FROM users WHERE lower(login_id) = lower(@p0)", loginId) == 0;
             }
         }
 
@@ -44,7 +44,7 @@ namespace TrackIt.Business.Administration
         {
             using (DBSession session = DBSession.OpenNew(_credentials).Connect())
             {
-                user.Id = (int)session.ExecuteScalar(
+                user.Id = (int)session.Execute(
                     "INSERT INTO users (full_name, login_id, password, authorization_type) VALUES (@p0, @p1, @p2, @p3) RETURNING id",
                     user.FullName, user.SelfService.AuthorizationInfo.Internal.UserName, user.SelfService.AuthorizationInfo.Internal.Password, (int)user.SelfService.AuthorizationType);
             }
@@ -114,6 +114,16 @@ namespace TrackIt.Business.Administration
                 throw new ObjectNotFoundException("Announcement", id);
             }
             return announcement;
+        }
+
+        public TechnicianInfoCollection FindTechnicianInfosByName(DBSession session, string name)
+        {
+            var technicians = new TechnicianInfoCollection();
+            foreach (DataRow row in session.Query("SELECT id, name FROM technicians WHERE lower(name) = lower(@p0) ORDER BY id", name).Rows)
+            {
+                technicians.Add(new TechnicianInfo((string)row["name"]) { Id = (int)row["id"] });
+            }
+            return technicians;
         }
 
         public void Dispose()

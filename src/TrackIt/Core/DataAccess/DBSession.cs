@@ -93,22 +93,33 @@ namespace TrackIt.Core.DataAccess
         }
 
         /// <summary>
-        /// Runs at once, inside the open transaction if there is one.
+        /// The activity that changes to work orders record while it is begun.
         /// </summary>
-        internal int Execute(string sql, params object[] values)
+        internal int? AutoLogActivity { get; private set; }
+
+        public void BeginAutoLogActivity(int activity)
         {
-            return CreateCommand(sql, values).ExecuteNonQuery();
+            AutoLogActivity = activity;
         }
 
-        internal int ExecuteChange(string sql, params object[] values)
+        public void EndAutoLogActivity()
+        {
+            AutoLogActivity = null;
+        }
+
+        /// <summary>
+        /// Runs at once, inside the open transaction if there is one, and returns the first value
+        /// of the answer.
+        /// </summary>
+        internal object Execute(string sql, params object[] values)
+        {
+            return CreateCommand(sql, values).ExecuteScalar();
+        }
+
+        internal object ExecuteChange(string sql, params object[] values)
         {
             BeginTransaction();
             return Execute(sql, values);
-        }
-
-        internal object ExecuteScalar(string sql, params object[] values)
-        {
-            return CreateCommand(sql, values).ExecuteScalar();
         }
 
         internal DataTable Query(string sql, params object[] values)

@@ -45,7 +45,8 @@ namespace TrackIt.Core.Localization
         }
 
         /// <summary>
-        /// A culture that has no labels (or none given) gets the default culture's.
+        /// A culture that has no labels (or none given) gets the default culture's. The labels are
+        /// read again when their file has changed (its time or its length).
         /// </summary>
         public static Localizer GetLocalizer(string cultureName)
         {
@@ -53,16 +54,19 @@ namespace TrackIt.Core.Localization
             {
                 cultureName = DefaultCultureName;
             }
+            string labelFile = GetLabelFile(cultureName);
+            var labelFileInfo = new FileInfo(labelFile);
+            string labelFileVersion = labelFile + labelFileInfo.LastWriteTimeUtc.Ticks + "/" + labelFileInfo.Length;
             lock (Localizers)
             {
                 Localizer localizer;
-                if (!Localizers.TryGetValue(cultureName, out localizer))
+                if (!Localizers.TryGetValue(labelFileVersion, out localizer))
                 {
-                    Dictionary<int, LocalizedMetadata> labels = File.ReadAllLines(GetLabelFile(cultureName))
+                    Dictionary<int, LocalizedMetadata> labels = File.ReadAllLines(labelFile)
                         .Select(line => line.Split('\t'))
-                        .ToDictionary(fields => int.Parse(fields[0]), fields => new LocalizedMetadata(fields[1]));
+                        .ToDictionary(fields => int.Parse(fields[0]), fields => new LocalizedMetadata(fields[1], fields.Length > 2 ? fields[2] : string.Empty));
                     localizer = new Localizer(new CultureInfo(cultureName), labels);
-                    Localizers[cultureName] = localizer;
+                    Localizers[labelFileVersion] = localizer;
                 }
                 return localizer;
             }

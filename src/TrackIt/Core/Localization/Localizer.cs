@@ -29,5 +29,11 @@ namespace TrackIt.Core.Localization
         {
             return _labels[labelId];
         }
+
+        public bool HasDefaultValue(int labelId, out LocalizedMetadata metadata)
+        {
+            metadata = _labels[labelId];
+            return metadata.Metadata.DefaultValue.Length > 0;
+        }
     }
 }

@@ -1,7 +1,23 @@
+using System.Text.RegularExpressions;
+
 namespace TrackIt.Utility.Common
 {
     public static class StringUtility
     {
+        public static string EmptyStringToNull(string text)
+        {
+            return text == string.Empty ? null : text;
+        }
+
+        /// <summary>
+        /// The words of a name written in Pascal case: "AssignedTechnician" gives "Assigned
+        /// Technician".
+        /// </summary>
+        public static string ToWords(string name)
+        {
+            return Regex.Replace(name, "(?<=[a-z])(?=[A-Z])", " ");
+        }
+
         /// <summary>
         /// The text without trailing white space when it is at most length long; else cut to
         /// length with the ellipsis, at the last space up to tolerance characters before the cut.

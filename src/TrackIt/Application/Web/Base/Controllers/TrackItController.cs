@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Globalization;
+using System.IO;
 using System.Net;
 using System.Text;
 using System.Web;
@@ -167,6 +168,20 @@ namespace TrackIt.Application.Web.Base.Controllers
         {
             string url = ConfigurationManager.AppSettings["OnlineHelpUrl"];
             return forUserCulture ? url + GetUserCulture().Name + "/" : url;
+        }
+
+        protected void RollbackTransaction()
+        {
+            DatabaseSession.RollbackTransaction();
+        }
+
+        protected static byte[] ReadFromStream(Stream stream)
+        {
+            using (var memory = new MemoryStream())
+            {
+                stream.CopyTo(memory);
+                return memory.ToArray();
+            }
         }
 
         protected void CloseClientSession()

@@ -19,7 +19,12 @@ namespace TrackIt.Application.Web.Base.Models.Report
 
         public void Add(string key, string label, string value)
         {
-            Fields.Add(new PrintRecordProperty(key, label, value));
+            Add(new PrintRecordProperty(key, label, value));
+        }
+
+        public void Add(PrintRecordProperty property)
+        {
+            Fields.Add(property);
         }
 
         public void Add(string label, string value)

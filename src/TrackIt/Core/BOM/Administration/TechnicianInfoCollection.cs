@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace TrackIt.Core.BOM.Administration
+{
+    public class TechnicianInfoCollection : List<TechnicianInfo>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace TrackIt.Core.BOM.ChangeManagement
+{
+    public enum ApprovalWorkflowType
+    {
+        AllReviewers,
+        RequiredNumberOfApprovals
+    }
+}

@@ -1,0 +1,10 @@
+namespace TrackIt.Core.BOM.ChangeManagement
+{
+    public enum DecisionStatusType
+    {
+        Pending,
+        InformationRequested,
+        Approved,
+        Rejected
+    }
+}

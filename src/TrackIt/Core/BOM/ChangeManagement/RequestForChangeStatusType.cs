@@ -1,0 +1,9 @@
+namespace TrackIt.Core.BOM.ChangeManagement
+{
+    public enum RequestForChangeStatusType
+    {
+        Pending,
+        Approved,
+        Rejected
+    }
+}

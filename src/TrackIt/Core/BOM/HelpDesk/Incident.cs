@@ -1,0 +1,6 @@
+namespace TrackIt.Core.BOM.HelpDesk
+{
+    public class Incident : WorkOrder
+    {
+    }
+}

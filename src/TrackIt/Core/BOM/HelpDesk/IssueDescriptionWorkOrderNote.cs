@@ -1,0 +1,10 @@
+namespace TrackIt.Core.BOM.HelpDesk
+{
+    public class IssueDescriptionWorkOrderNote : WorkOrderNote
+    {
+        public IssueDescriptionWorkOrderNote(string createdBy)
+            : base(createdBy)
+        {
+        }
+    }
+}

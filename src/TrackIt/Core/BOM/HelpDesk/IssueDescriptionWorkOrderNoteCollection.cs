@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace TrackIt.Core.BOM.HelpDesk
+{
+    public class IssueDescriptionWorkOrderNoteCollection : List<IssueDescriptionWorkOrderNote>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace TrackIt.Core.BOM.HelpDesk
+{
+    public class ResolutionWorkOrderNote : WorkOrderNote
+    {
+        public ResolutionWorkOrderNote(string createdBy)
+            : base(createdBy)
+        {
+        }
+    }
+}

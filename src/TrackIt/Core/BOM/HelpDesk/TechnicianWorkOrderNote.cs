@@ -1,0 +1,10 @@
+namespace TrackIt.Core.BOM.HelpDesk
+{
+    public class TechnicianWorkOrderNote : WorkOrderNote
+    {
+        public TechnicianWorkOrderNote(string createdBy)
+            : base(createdBy)
+        {
+        }
+    }
+}

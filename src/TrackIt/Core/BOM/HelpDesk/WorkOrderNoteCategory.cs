@@ -1,0 +1,7 @@
+namespace TrackIt.Core.BOM.HelpDesk
+{
+    public class WorkOrderNoteCategory
+    {
+        public string LocalizedDescription { get; set; }
+    }
+}

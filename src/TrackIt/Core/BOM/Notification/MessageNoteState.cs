@@ -1,0 +1,8 @@
+namespace TrackIt.Core.BOM.Notification
+{
+    public enum MessageNoteState
+    {
+        None,
+        Failed
+    }
+}

@@ -1,0 +1,9 @@
+namespace TrackIt.Core.BOM.Notification
+{
+    public enum RecipientType
+    {
+        Email,
+        Fax,
+        Phone
+    }
+}
