@@ -158,3 +158,12 @@ CREATE TABLE work_order_activities (
     recorded_by text,
     recorded_date timestamp NOT NULL DEFAULT now()
 );
+
+-- Solutions; their attachments lie in file storage (SolutionRepository).
+CREATE TABLE SOLUTION (
+    SOLUTIONID serial PRIMARY KEY,
+    SUMMARY text NOT NULL,
+    solution_text text NOT NULL DEFAULT '',
+    is_approved boolean NOT NULL DEFAULT false,
+    is_private boolean NOT NULL DEFAULT false
+);

@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.Mvc;
 using TrackIt.Application.Web.Base.Controllers;
 using TrackIt.Application.Web.Framework.Common;
-using TrackIt.Application.Web.SelfService.Models;
 using TrackIt.Application.Web.SelfService.Models.Solutions;
 using TrackIt.Business.HelpDesk;
 using TrackIt.Core.BOM.HelpDesk;

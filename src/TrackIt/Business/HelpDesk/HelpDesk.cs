@@ -10,6 +10,7 @@ using TrackIt.Core.BOM.Notification;
 using TrackIt.Core.Credential;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.FileStorage;
+using TrackIt.Core.Search;
 
 namespace TrackIt.Business.HelpDesk
 {
@@ -18,6 +19,8 @@ namespace TrackIt.Business.HelpDesk
     /// </summary>
     public class HelpDesk : IDisposable
     {
+        public const string SolutionRepository = "SolutionRepository";
+
         private const string IncidentRepository = "IncidentRepository";
 
         private static readonly string[] Columns =
@@ -138,7 +141,7 @@ namespace TrackIt.Business.HelpDesk
             {
                 session.Execute("UPDATE TASKS SET locked_by = @p1 WHERE WOID = @p0 AND (locked_by IS NULL OR locked_by = @p1)", id, _credentials.PrincipalName);
             }
-            DataRow row = GetRow(session, "SELECT * FROM TASKS WHERE WOID = @p0", id);
+            DataRow row = GetRow(session, "SELECT * FROM TASKS WHERE WOID = @p0", id, "Work order");
             WorkOrder workOrder = (bool)row["is_assignment"] ? (WorkOrder)new Assignment() : new Incident();
             workOrder.Id = id;
             workOrder.Summary = row["summary"] as string;
@@ -201,7 +204,7 @@ namespace TrackIt.Business.HelpDesk
 
         public WorkOrderInfo GetWorkOrderInfo(DBSession session, int id)
         {
-            return new WorkOrderInfo { Id = id, Summary = GetRow(session, "SELECT summary FROM TASKS WHERE WOID = @p0", id)["summary"] as string };
+            return new WorkOrderInfo { Id = id, Summary = GetRow(session, "SELECT summary FROM TASKS WHERE WOID = @p0", id, "Work order")["summary"] as string };
         }
 
         public WorkOrderStatus GetClosedWorkOrderStatus(DBSession session)
@@ -234,8 +237,80 @@ namespace TrackIt.Business.HelpDesk
             RecordAttachment(session, workOrderId, new WorkOrderAttachment { Name = name, Size = content.Data.Length, CreatedBy = _credentials.PrincipalName, CreationDate = now, LastModifiedBy = _credentials.PrincipalName, LastModifiedDate = now });
         }
 
+        /// <summary>
+        /// A search, on a connection of its own, of the approved, public solutions whose summary or
+        /// text holds the term.
+        /// </summary>
+        public SearchHandler SearchSolutions(DBSession session, string searchTerm)
+        {
+            return new SearchHandler(() =>
+            {
+                using (DBSession searchSession = DBSession.OpenNew(session.Credentials).Connect())
+                {
+                    return searchSession.Query(
+                        "SELECT SOLUTIONID, SUMMARY FROM SOLUTION WHERE is_approved AND NOT is_private AND (SUMMARY ILIKE @p0 OR solution_text ILIKE @p0) ORDER BY SOLUTIONID",
+                        "%" + searchTerm + "%");
+                }
+            });
+        }
+
+        /// <summary>
+        /// The solutions that the search found: a table of SOLUTIONID and SUMMARY.
+        /// </summary>
+        public DataSet GetEndUserSolutionSearchResults(DBSession session, SearchHandler search)
+        {
+            var results = new DataSet();
+            results.Tables.Add(search.Results);
+            return results;
+        }
+
+        public KnowledgeBaseSearchHandler SearchKnowledgeBase(string searchTerm, bool matchWholeTerm)
+        {
+            return new KnowledgeBaseSearchHandler(searchTerm, matchWholeTerm);
+        }
+
+        public DataTable GetKnowledgeBaseSearchResults(KnowledgeBaseSearchHandler search)
+        {
+            return search.Results;
+        }
+
+        /// <summary>
+        /// The solution's HTML.
+        /// </summary>
+        public string GetSolutionPreview(DBSession session, int id)
+        {
+            return (string)GetRow(session, "SELECT solution_text FROM SOLUTION WHERE SOLUTIONID = @p0", id, "Solution")["solution_text"];
+        }
+
+        public SolutionInfo GetSolutionInfo(DBSession session, int id)
+        {
+            return ReadSolution(session, id, new SolutionInfo());
+        }
+
+        /// <summary>
+        /// The solution with the attachments that file storage holds for it.
+        /// </summary>
+        public Solution GetSolution(DBSession session, int id)
+        {
+            Solution solution = ReadSolution(session, id, new Solution());
+            using (FileStorage fileStorage = FileStorageFactory.GetInstance(_credentials))
+            {
+                solution.Attachments.AddRange(fileStorage.GetFiles(SolutionRepository, FileStoragePath.GetFileStoragePath(id)).Select(file => new SolutionAttachment { Name = file.Name, Size = file.Length }));
+            }
+            return solution;
+        }
+
         public void Dispose()
         {
+        }
+
+        private static T ReadSolution<T>(DBSession session, int id, T solution) where T : SolutionInfo
+        {
+            DataRow row = GetRow(session, "SELECT SUMMARY, is_private FROM SOLUTION WHERE SOLUTIONID = @p0", id, "Solution");
+            solution.Id = id;
+            solution.Summary = (string)row["summary"];
+            solution.IsPrivate = (bool)row["is_private"];
+            return solution;
         }
 
         /// <summary>
@@ -286,12 +361,12 @@ namespace TrackIt.Business.HelpDesk
             }
         }
 
-        private static DataRow GetRow(DBSession session, string sql, int id)
+        private static DataRow GetRow(DBSession session, string sql, int id, string objectName)
         {
             DataTable rows = session.Query(sql, id);
             if (rows.Rows.Count == 0)
             {
-                throw new ObjectNotFoundException("Work order", id);
+                throw new ObjectNotFoundException(objectName, id);
             }
             return rows.Rows[0];
         }

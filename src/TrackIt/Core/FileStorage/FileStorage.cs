@@ -18,6 +18,20 @@ namespace TrackIt.Core.FileStorage
             File.WriteAllBytes(Path.Combine(folder, Path.GetFileName(fileName)), content.Data);
         }
 
+        public FileContent Read(string repository, string path, string fileName)
+        {
+            return new FileContent(File.ReadAllBytes(Path.Combine(GetFolder(repository, path), Path.GetFileName(fileName))));
+        }
+
+        /// <summary>
+        /// The files at the path, none when it has no folder.
+        /// </summary>
+        public FileInfo[] GetFiles(string repository, string path)
+        {
+            var folder = new DirectoryInfo(GetFolder(repository, path));
+            return folder.Exists ? folder.GetFiles() : new FileInfo[0];
+        }
+
         public void Delete(string repository, ICollection<string> paths)
         {
             foreach (string path in paths)

@@ -4,6 +4,11 @@ namespace TrackIt.Utility.Common
 {
     public static class StringUtility
     {
+        public static string FormatFileSize(long size)
+        {
+            return size < 1024 ? size + " bytes" : size < 1024 * 1024 ? (size / 1024.0).ToString("0.#") + " KB" : (size / (1024.0 * 1024)).ToString("0.#") + " MB";
+        }
+
         public static string EmptyStringToNull(string text)
         {
             return text == string.Empty ? null : text;

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Configuration;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Web;
@@ -123,6 +124,14 @@ namespace TrackIt.Application.Web.Base.Controllers
                 ? (object)new { code = exception.ErrorCode.Code, message = exception.Message }
                 : new { code = exception.ErrorCode.Code, message = exception.Message, exceptionType = cause.GetType().FullName, stackTrace = cause.StackTrace };
             return new JsonResult { Data = new { success = false, error }, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
+        }
+
+        /// <summary>
+        /// The site's address of the path, with the query.
+        /// </summary>
+        protected string BuildUrl(string path, NameValueCollection query)
+        {
+            return Url.Content("~/" + path) + "?" + string.Join("&", query.AllKeys.Select(name => HttpUtility.UrlEncode(name) + "=" + HttpUtility.UrlEncode(query[name])));
         }
 
         public string FormatFieldLabel(int labelId)

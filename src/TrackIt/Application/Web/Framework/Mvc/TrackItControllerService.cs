@@ -1,4 +1,5 @@
 using TrackIt.Application.Web.Base.Controllers;
+using TrackIt.Core.DataAccess;
 
 namespace TrackIt.Application.Web.Framework.Mvc
 {
@@ -13,5 +14,10 @@ namespace TrackIt.Application.Web.Framework.Mvc
         }
 
         public TrackItController Controller { get; private set; }
+
+        public DBSession DatabaseSession
+        {
+            get { return Controller.DatabaseSession; }
+        }
     }
 }

@@ -1,0 +1,7 @@
+namespace TrackIt.Core.BOM.Security
+{
+    public enum AttachmentType
+    {
+        SolutionAttachment
+    }
+}
