@@ -13,7 +13,8 @@ namespace TrackIt.Application.Web.SelfService.Controllers
     public class AttachmentController : SelfServiceController
     {
         /// <summary>
-        /// The file of a solution that is not private.
+        /// The attached file of a solution that is not private, found by the solution's id and the
+        /// file's name; the GUID is not used.
         /// </summary>
         [RequiresDBSession]
         public FileResult Open(AttachmentType attachmentType, int entityId, Guid entityGuid, string fileName)
