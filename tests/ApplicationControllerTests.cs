@@ -60,7 +60,10 @@ namespace TrackIt.Application.Web.SelfService.Tests
             {
                 try
                 {
-                    Thread.Sleep(1000);
+                    for (int wait = 0; wait < 100 && !IsListening(8092); wait++)
+                    {
+                        Thread.Sleep(100);
+                    }
                     var answer = _site.InvokeJson<ApplicationController>("GetSupportWebSiteURL", new { errorId = "E-7", exceptionType = "System.Exception", message = "Disk full", stackTrace = "at Save()" });
 
                     Assert.Equal("http://127.0.0.1:8092/errors/1", (string)answer["data"]["URL"]);
@@ -171,6 +174,19 @@ namespace TrackIt.Application.Web.SelfService.Tests
             Assert.Equal("short", StringUtility.Shorten("short   ", 5, 2, "..."));
             Assert.Equal("one two...", StringUtility.Shorten("one two three", 11, 3, "..."));
             Assert.Equal("onetwot...", StringUtility.Shorten("onetwothree four", 10, 2, "..."));
+        }
+
+        private static bool IsListening(int port)
+        {
+            try
+            {
+                new System.Net.Sockets.TcpClient("127.0.0.1", port).Close();
+                return true;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
         }
 
         private string ChangePassword(string oldPassword, string newPassword, string confirmNewPassword, bool mustChangePassword)
