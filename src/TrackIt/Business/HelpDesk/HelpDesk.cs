@@ -83,8 +83,9 @@ namespace TrackIt.Business.HelpDesk
         }
 
         /// <summary>
-        /// Inserts or updates the order with its new notes and attachments, in the session's
-        /// transaction; while an auto-log activity is begun, the activity is recorded for it.
+        /// Inserts or updates the order with its new notes, in the session's transaction; while an
+        /// auto-log activity is begun, the activity is recorded for it. Attachments are recorded
+        /// as they are added.
         /// </summary>
         public void PersistWorkOrder(DBSession session, WorkOrder workOrder)
         {
@@ -115,10 +116,6 @@ namespace TrackIt.Business.HelpDesk
                     "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9) RETURNING id",
                     workOrder.Id, Array.IndexOf(NoteTypes, note.GetType()), note.Text, note.IsPrivate, note.Category == null ? null : note.Category.LocalizedDescription,
                     note.CreatedBy, note.CreatedDate, (int)note.MessageNoteState, message == null ? (object)null : (int)message.RecipientType, message != null && message.IsTextMessage);
-            }
-            foreach (WorkOrderAttachment attachment in workOrder.Attachments.Where(attachment => attachment.Id == 0))
-            {
-                RecordAttachment(session, workOrder.Id, attachment);
             }
             if (session.AutoLogActivity != null)
             {
@@ -184,7 +181,6 @@ namespace TrackIt.Business.HelpDesk
             {
                 workOrder.Attachments.Add(new WorkOrderAttachment
                 {
-                    Id = (int)attachmentRow["id"],
                     Name = (string)attachmentRow["name"],
                     Size = (int)attachmentRow["size"],
                     CreatedBy = attachmentRow["created_by"] as string,
@@ -233,8 +229,9 @@ namespace TrackIt.Business.HelpDesk
             {
                 fileStorage.Store(IncidentRepository, FileStoragePath.GetFileStoragePath(workOrderId), name, content);
             }
-            DateTime now = DateTime.Now;
-            RecordAttachment(session, workOrderId, new WorkOrderAttachment { Name = name, Size = content.Data.Length, CreatedBy = _credentials.PrincipalName, CreationDate = now, LastModifiedBy = _credentials.PrincipalName, LastModifiedDate = now });
+            session.ExecuteChange(
+                "INSERT INTO work_order_attachments (work_order_id, name, size, created_by, last_modified_by) VALUES (@p0, @p1, @p2, @p3, @p3)",
+                workOrderId, name, content.Data.Length, _credentials.PrincipalName);
         }
 
         /// <summary>
@@ -322,17 +319,6 @@ namespace TrackIt.Business.HelpDesk
             workOrder.EnteredCompletionDate = completionDate ?? DateTime.Now;
             workOrder.ClosedBy = technician;
             workOrder.Notes.Add(resolutionNote);
-        }
-
-        /// <summary>
-        /// An attachment of a name that the order's list already holds is left as recorded.
-        /// </summary>
-        private static void RecordAttachment(DBSession session, int workOrderId, WorkOrderAttachment attachment)
-        {
-            attachment.Id = (int?)session.ExecuteChange(
-                "INSERT INTO work_order_attachments (work_order_id, name, size, created_by, creation_date, last_modified_by, last_modified_date) " +
-                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6) ON CONFLICT (work_order_id, name) DO NOTHING RETURNING id",
-                workOrderId, attachment.Name, attachment.Size, attachment.CreatedBy, attachment.CreationDate, attachment.LastModifiedBy, attachment.LastModifiedDate) ?? 0;
         }
 
         private static void AddNote(WorkOrder workOrder, DataRow row)
