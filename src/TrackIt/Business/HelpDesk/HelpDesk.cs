@@ -200,7 +200,7 @@ namespace TrackIt.Business.HelpDesk
 
         public WorkOrderInfo GetWorkOrderInfo(DBSession session, int id)
         {
-            return new WorkOrderInfo { Id = id, Summary = GetRow(session, "SELECT summary FROM TASKS WHERE WOID = @p0", id, "Work order")["summary"] as string };
+            return new WorkOrderInfo { Summary = GetRow(session, "SELECT summary FROM TASKS WHERE WOID = @p0", id, "Work order")["summary"] as string };
         }
 
         public WorkOrderStatus GetClosedWorkOrderStatus(DBSession session)
@@ -303,10 +303,7 @@ namespace TrackIt.Business.HelpDesk
 
         private static T ReadSolution<T>(DBSession session, int id, T solution) where T : SolutionInfo
         {
-            DataRow row = GetRow(session, "SELECT SUMMARY, is_private FROM SOLUTION WHERE SOLUTIONID = @p0", id, "Solution");
-            solution.Id = id;
-            solution.Summary = (string)row["summary"];
-            solution.IsPrivate = (bool)row["is_private"];
+            solution.IsPrivate = (bool)GetRow(session, "SELECT is_private FROM SOLUTION WHERE SOLUTIONID = @p0", id, "Solution")["is_private"];
             return solution;
         }
 
