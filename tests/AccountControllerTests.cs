@@ -3,6 +3,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using System.Web.Security;
 using Moq;
 using TrackIt.Application.Web.SelfService.Controllers;
 using TrackIt.Core.DataAccess;
@@ -43,11 +44,13 @@ namespace TrackIt.Application.Web.SelfService.Tests
         public void LogInPageWithWindowsCookieShowsTheLicenseRefusalAndDropsTheCookie()
         {
             File.WriteAllText("WindowsAccounts.txt", "EXAMPLE\\jsmith\tWinter\tS-1-5-21-1\n");
-            _site.RequestCookies.Add(new HttpCookie("SelfServiceWindowsAuth") { Values = { { "SID", "S-1-5-21-1" }, { "UserName", "EXAMPLE\\jsmith" } } });
-
+            _site.RequestCookies.Add(new HttpCookie("SelfServiceWindowsAuth") { Values = { { "SID", Protect("S-1-5-21-1") }, { "UserName", Protect("EXAMPLE\\jsmith") } } });
             var result = (ViewResult)_site.Request<AccountController>(httpMethod: "GET").LogIn();
+            _site.RequestCookies.Set(new HttpCookie("SelfServiceWindowsAuth") { Values = { { "SID", "S-1-5-21-1" }, { "UserName", "EXAMPLE\\jsmith" } } });
+            var unprotected = (ViewResult)_site.Request<AccountController>(httpMethod: "GET").LogIn();
 
             Assert.Equal(LicenseRefusal, result.ViewData["ErrorMessage"]);
+            Assert.Equal("Login failed: The login failed.", unprotected.ViewData["ErrorMessage"]);
             Assert.Equal(string.Empty, _site.ResponseCookies["SelfServiceWindowsAuth"].Value);
         }
 
@@ -115,6 +118,14 @@ namespace TrackIt.Application.Web.SelfService.Tests
             var password = (string)Database.Scalar("SELECT password FROM users WHERE login_id = 'new' AND full_name = 'New User'");
             Assert.NotEqual("pass", password);
             Assert.Equal("pass", ComponentEncryption.DecryptData(password));
+        }
+
+        /// <summary>
+        /// As the page that Windows authenticates the user writes a value of the cookie.
+        /// </summary>
+        private static string Protect(string value)
+        {
+            return System.Convert.ToBase64String(MachineKey.Protect(System.Text.Encoding.UTF8.GetBytes(value), "SelfServiceWindowsAuth"));
         }
 
         private class StartedApplication : SelfServiceMvcApplication

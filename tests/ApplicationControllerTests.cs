@@ -100,6 +100,8 @@ namespace TrackIt.Application.Web.SelfService.Tests
             Assert.Equal("The new password must differ from the old password.", ChangePassword("secret", "secret", "secret", false));
             Database.Execute("UPDATE users SET locked_by = 'technician'");
             Assert.Equal("Your account is being changed by technician. Please try again later.", ChangePassword("secret", "new", "new", false));
+            Database.Execute("UPDATE users SET locked_by = NULL, cannot_change_password = true");
+            Assert.Equal("Web.SelfService.007", (string)_site.InvokeJson<ApplicationController>("ChangePassword", new { oldPassword = "secret", newPassword = "new", confirmNewPassword = "new", mustChangePassword = false })["error"]["code"]);
             Assert.Equal("secret", ComponentEncryption.DecryptData((string)Database.Scalar("SELECT password FROM users")));
         }
 

@@ -93,6 +93,9 @@ namespace TrackIt.Application.Web.SelfService.Tests
             _site.PostFile("file", "notes.txt", "text");
 
             var stored = Attach(id);
+            _site.PostFile("file", "more.txt", "text");
+            _site.PostFile("file2", "notes.txt", "text");
+            var repeated = Attach(id);
             var onClosed = Attach(closed);
             var onLocked = Attach(locked);
             _site.ChangeDataFile("TrackItConfig.xml", "\"allowAttachments\" value=\"true\"", "\"allowAttachments\" value=\"false\"");
@@ -101,6 +104,7 @@ namespace TrackIt.Application.Web.SelfService.Tests
             Assert.True((bool)stored["success"]);
             Assert.Equal("notes.txt", Database.Scalar("SELECT name FROM work_order_attachments WHERE work_order_id = @p0", new Npgsql.NpgsqlParameter("p0", id)));
             Assert.Equal(DBNull.Value, Database.Scalar("SELECT locked_by FROM TASKS WHERE WOID = @p0", new Npgsql.NpgsqlParameter("p0", id)));
+            Assert.Equal("Web.SelfService.009", (string)repeated["error"]["code"]);
             Assert.Equal("Web.SelfService.018", (string)onClosed["error"]["code"]);
             Assert.Equal("Work Order could not be locked. Locked by tech.", (string)onLocked["error"]["message"]);
             Assert.Equal("Web.SelfService.019", (string)switchedOff["error"]["code"]);

@@ -48,6 +48,7 @@ namespace TrackIt.Application.Web.SelfService.Tests
             string privatePreview = Preview(_privateId);
             _site.ChangeDataFile("TrackItConfig.xml", "\"allowSolutionAttachments\" value=\"true\"", "\"allowSolutionAttachments\" value=\"false\"");
             string withoutAttachments = Preview(_solutionId);
+            string privateWithoutAttachments = Preview(_privateId);
 
             string link = HttpUtility.HtmlDecode(Regex.Match(preview, "href='([^']*)'").Groups[1].Value);
             var query = HttpUtility.ParseQueryString(link.Substring(link.IndexOf('?')));
@@ -58,6 +59,7 @@ namespace TrackIt.Application.Web.SelfService.Tests
             Assert.Equal("Step 1", System.Text.Encoding.UTF8.GetString(file.FileContents));
             Assert.Contains("Web.SelfService.032", privatePreview);
             Assert.Equal("<p>Restart the <b>printer</b>.</p>", withoutAttachments);
+            Assert.Contains("Web.SelfService.032", privateWithoutAttachments);
         }
 
         [Fact]

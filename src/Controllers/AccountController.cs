@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Web;
 using System.Web.Mvc;
+using System.Web.Security;
 using TrackIt.Application.Web.Base.Controllers;
 using TrackIt.Application.Web.Framework.Common;
 using TrackIt.Application.Web.Framework.Mvc;
@@ -49,8 +51,8 @@ namespace TrackIt.Application.Web.SelfService.Controllers
 
                 if (resultCookie != null)
                 {
-                    string sid = resultCookie[SidCookiePropertyName];
-                    string login = resultCookie[LoginCookiePropertyName];
+                    string sid = GetProtectedCookieValue(resultCookie, SidCookiePropertyName);
+                    string login = GetProtectedCookieValue(resultCookie, LoginCookiePropertyName);
 
                     Response.SetCookie(new HttpCookie(WindowsAuthenticationCookieName) { Value = string.Empty, Expires = DateTime.Now.AddDays(-1) });
 
@@ -178,6 +180,24 @@ namespace TrackIt.Application.Web.SelfService.Controllers
             }
         }
 
+        /// <summary>
+        /// The page that Windows authenticates the user writes each value of the cookie protected
+        /// by the site's machine key (MachineKey.Protect of its UTF-8 bytes for the cookie's name,
+        /// in Base64), so that no client can choose the user; a value that is missing or that the
+        /// key does not verify reads as null, and the sign-in then fails.
+        /// </summary>
+        private static string GetProtectedCookieValue(HttpCookie cookie, string propertyName)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(MachineKey.Unprotect(Convert.FromBase64String(cookie[propertyName]), WindowsAuthenticationCookieName));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         private bool TryGetWindowsAuthCredentialsFromLoginScreen(ref string userName, string password)
         {
             bool isTrusted = false;
@@ -186,7 +206,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
             bool isPassThroughEnabled = applicationConfiguration.IsPassThroughEnabled;
             string passThroughDomain = applicationConfiguration.PassThroughDomain;
 
-            if (isPassThroughEnabled)
+            if (isPassThroughEnabled && !string.IsNullOrEmpty(userName))
             {
                 if (passThroughDomain != null || userName.Contains(@"\"))
                 {

@@ -119,6 +119,11 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                     var user = admin.GetUser(DatabaseSession, SessionHelper.User.Id);
                     var currentPassword = ComponentEncryption.DecryptData(user.SelfService.AuthorizationInfo.Internal.Password);
 
+                    if (user.SelfService.CannotChangePassword)
+                    {
+                        throw new JsonActionException(SelfServiceWebErrorCode.OperationNotAllowed, "ChangePassword");
+                    }
+
                     if (!(mustChangePassword && user.SelfService.MustChangePassword) && currentPassword != oldPassword)
                     {
                         message = Localizer.GetLabelLocalized(7986);

@@ -322,7 +322,21 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                     // Locked and status-checked: attachments cannot be added to closed orders or
                     // to orders another user has locked.
                     WorkOrder workOrder = GetWorkOrder(id, true, true);
-                    AddAttachments(workOrder);
+                    try
+                    {
+                        AddAttachments(workOrder);
+                    }
+                    catch
+                    {
+                        // The rows of files stored before the failure are undone first, so that
+                        // the release of the lock is not undone with them.
+                        this.RollbackTransaction();
+                        using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(this.ClientCredentials))
+                        {
+                            helpDesk.UnlockWorkOrder(this.DatabaseSession, workOrder);
+                        }
+                        throw;
+                    }
                     PersistWorkOrder(workOrder);
 
                     resultData = JsonSuccessResult(new { workOrderId = id }).Data;

@@ -29,6 +29,9 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                 using (DBSession dbSession = DatabaseSession.Connect())
                 using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(this.ClientCredentials))
                 {
+                    // Throws SolutionNotFound for a private solution, so the whole preview
+                    // becomes an error report.
+                    var solution = GetSolution(id);
                     previewDataHtml = helpDesk.GetSolutionPreview(base.DatabaseSession, id);
 
                     // Add attachments
@@ -64,9 +67,6 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                         // solution then has none to list.
                         previewDataHtml += stylingHtml;
 
-                        // Throws SolutionNotFound for a private solution, so the whole preview
-                        // becomes an error report.
-                        var solution = GetSolution(id);
                         if (solution.Attachments.Count > 0)
                         {
                             var attachmentsHtml = new StringBuilder();

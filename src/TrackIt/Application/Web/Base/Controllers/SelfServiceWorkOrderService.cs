@@ -40,7 +40,7 @@ namespace TrackIt.Application.Web.Base.Controllers
             // is not used.
             if (emailMessageNote != null)
             {
-                if (emailMessageNote.IsTextMessage)
+                if (emailMessageNote.IsTextMessage && note.MessageNoteState != MessageNoteState.Failed)
                 {
                     category = localizer.GetLabelLocalized(8586); // The Service Desk sent a Text Message.
                 }
