@@ -19,17 +19,13 @@ namespace TrackIt.Utility.Reporting
         public static byte[] RenderPdf(string reportName, string selectionColumn, int id)
         {
             string[] tableAndColumn = selectionColumn.Split('.');
-            DataTable records;
+            DataRow record;
             using (DBSession session = DBSession.OpenNew(null).Connect())
             {
-                records = session.Query(string.Format("SELECT * FROM {0} WHERE {1} = @p0", tableAndColumn[0], tableAndColumn[1]), id);
-            }
-            if (records.Rows.Count == 0)
-            {
-                throw new ObjectNotFoundException(tableAndColumn[0], id);
+                record = session.QueryRow(string.Format("SELECT * FROM {0} WHERE {1} = @p0", tableAndColumn[0], tableAndColumn[1]), id, tableAndColumn[0]);
             }
             var lines = new List<string> { reportName };
-            lines.AddRange(records.Columns.Cast<DataColumn>().Select(column => column.ColumnName + ": " + records.Rows[0][column]));
+            lines.AddRange(record.Table.Columns.Cast<DataColumn>().Select(column => column.ColumnName + ": " + record[column]));
             return WritePdf(lines);
         }
 

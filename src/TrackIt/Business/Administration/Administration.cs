@@ -144,12 +144,7 @@ namespace TrackIt.Business.Administration
 
         private static User ReadUser(DBSession session, string condition, object value)
         {
-            DataTable users = session.Query("SELECT * FROM users WHERE " + condition, value);
-            if (users.Rows.Count == 0)
-            {
-                throw new ObjectNotFoundException("User", value);
-            }
-            DataRow row = users.Rows[0];
+            DataRow row = session.QueryRow("SELECT * FROM users WHERE " + condition, value, "User");
             var user = new User();
             user.Id = (int)row["id"];
             user.FullName = (string)row["full_name"];

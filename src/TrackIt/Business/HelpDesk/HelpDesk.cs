@@ -138,7 +138,7 @@ namespace TrackIt.Business.HelpDesk
             {
                 session.Execute("UPDATE TASKS SET locked_by = @p1 WHERE WOID = @p0 AND (locked_by IS NULL OR locked_by = @p1)", id, _credentials.PrincipalName);
             }
-            DataRow row = GetRow(session, "SELECT * FROM TASKS WHERE WOID = @p0", id, "Work order");
+            DataRow row = session.QueryRow("SELECT * FROM TASKS WHERE WOID = @p0", id, "Work order");
             WorkOrder workOrder = (bool)row["is_assignment"] ? (WorkOrder)new Assignment() : new Incident();
             workOrder.Id = id;
             workOrder.Summary = row["summary"] as string;
@@ -200,7 +200,7 @@ namespace TrackIt.Business.HelpDesk
 
         public WorkOrderInfo GetWorkOrderInfo(DBSession session, int id)
         {
-            return new WorkOrderInfo { Summary = GetRow(session, "SELECT summary FROM TASKS WHERE WOID = @p0", id, "Work order")["summary"] as string };
+            return new WorkOrderInfo { Summary = session.QueryRow("SELECT summary FROM TASKS WHERE WOID = @p0", id, "Work order")["summary"] as string };
         }
 
         public WorkOrderStatus GetClosedWorkOrderStatus(DBSession session)
@@ -276,7 +276,7 @@ namespace TrackIt.Business.HelpDesk
         /// </summary>
         public string GetSolutionPreview(DBSession session, int id)
         {
-            return (string)GetRow(session, "SELECT solution_text FROM SOLUTION WHERE SOLUTIONID = @p0", id, "Solution")["solution_text"];
+            return (string)session.QueryRow("SELECT solution_text FROM SOLUTION WHERE SOLUTIONID = @p0", id, "Solution")["solution_text"];
         }
 
         public SolutionInfo GetSolutionInfo(DBSession session, int id)
@@ -303,7 +303,7 @@ namespace TrackIt.Business.HelpDesk
 
         private static T ReadSolution<T>(DBSession session, int id, T solution) where T : SolutionInfo
         {
-            solution.IsPrivate = (bool)GetRow(session, "SELECT is_private FROM SOLUTION WHERE SOLUTIONID = @p0", id, "Solution")["is_private"];
+            solution.IsPrivate = (bool)session.QueryRow("SELECT is_private FROM SOLUTION WHERE SOLUTIONID = @p0", id, "Solution")["is_private"];
             return solution;
         }
 
@@ -342,16 +342,6 @@ namespace TrackIt.Business.HelpDesk
             {
                 workOrder.IssueDescriptionAndTechnicianNotes.Add(note);
             }
-        }
-
-        private static DataRow GetRow(DBSession session, string sql, int id, string objectName)
-        {
-            DataTable rows = session.Query(sql, id);
-            if (rows.Rows.Count == 0)
-            {
-                throw new ObjectNotFoundException(objectName, id);
-            }
-            return rows.Rows[0];
         }
 
         private static string GetColumn(UserDefinedFieldType type, int index)

@@ -133,6 +133,20 @@ namespace TrackIt.Core.DataAccess
         }
 
         /// <summary>
+        /// The first row that the query of the one key (@p0) answers; ObjectNotFoundException,
+        /// naming the object, when it answers none.
+        /// </summary>
+        internal DataRow QueryRow(string sql, object key, string objectName)
+        {
+            DataTable rows = Query(sql, key);
+            if (rows.Rows.Count == 0)
+            {
+                throw new ObjectNotFoundException(objectName, key);
+            }
+            return rows.Rows[0];
+        }
+
+        /// <summary>
         /// The values are the parameters @p0, @p1, ... of the SQL text.
         /// </summary>
         private NpgsqlCommand CreateCommand(string sql, object[] values)
