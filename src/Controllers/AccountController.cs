@@ -228,8 +228,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                         passThroughUserName = string.Format(@"{0}\{1}", passThroughDomainName, passThroughUserLoginName);
                     }
 
-                    bool isSelfServiceInfoSecurityPass = Service.AreWindowsPassThroughCredentialsValid(passThroughDomainName, passThroughUserLoginName, password);
-                    if (isSelfServiceInfoSecurityPass)
+                    if (Service.AreWindowsPassThroughCredentialsValid(passThroughDomainName, passThroughUserLoginName, password))
                     {
                         isTrusted = true;
 
