@@ -483,26 +483,26 @@ namespace TrackIt.Application.Web.SelfService.Controllers
             if (!string.IsNullOrEmpty(netFormat))
             {
                 var buffer = new StringBuilder();
-                var literalBuilder = string.Empty;
+                var matchValue = string.Empty;
                 var quote = false;
                 var regex = new Regex(@"(d{1,4}|M{1,4}|y{1,4}|h{1,2}|H{1,2}|m{1,2}|s{1,2}|t{1,2})|.");
 
                 for (var match = regex.Match(netFormat); match.Success; match = match.NextMatch())
                 {
                     // Start with the whole match value (every character is a potential match).
-                    literalBuilder = match.Value;
+                    matchValue = match.Value;
 
                     if (quote)
                     {
                         // Close quote means start fresh next regex match.
-                        if (literalBuilder == "'")
+                        if (matchValue == "'")
                         {
                             quote = false;
                         }
                         else
                         {
                             // PHP requires the literal characters to be escaped with the backslash.
-                            foreach (var c in literalBuilder)
+                            foreach (var c in matchValue)
                             {
                                 buffer.Append("\\");
                                 buffer.Append(c);
@@ -512,7 +512,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                     else
                     {
                         // NOTE: There is no 1 or 2 character implementation for milliseconds or time zone designator.
-                        switch (literalBuilder)
+                        switch (matchValue)
                         {
                             #region .NET -&gt; PHP Format Conversions
 
@@ -591,7 +591,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                             #region Other
 
                             // No mapping; simply append the input.
-                            default: buffer.Append(literalBuilder); break;
+                            default: buffer.Append(matchValue); break;
 
                             #endregion
 
@@ -645,10 +645,10 @@ namespace TrackIt.Application.Web.SelfService.Controllers
 
             try
             {
-                using (var dbsession = session = session.Connect())
-                using (var cmg = ChangeManagementFactory.GetInstance(ClientCredentials))
+                using (session = session.Connect())
+                using (var changeManagement = ChangeManagementFactory.GetInstance(ClientCredentials))
                 {
-                    return cmg.GetViewableDecisionCountForReviewer(session, SessionHelper.User.Id) > 0;
+                    return changeManagement.GetViewableDecisionCountForReviewer(session, SessionHelper.User.Id) > 0;
                 }
             }
             finally
