@@ -379,8 +379,6 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                     ResolutionWorkOrderNote note = new ResolutionWorkOrderNote(this.ClientSession.PrincipalName);
                     note.Text = resolution;
 
-                    WorkOrderNote resolutionNote = note;
-
                     WorkOrderStatus statusClosed = helpDesk.GetClosedWorkOrderStatus(this.DatabaseSession); 
 
                     TechnicianInfo technician = new TechnicianInfo(this.ClientSession.PrincipalName);
@@ -389,11 +387,11 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                     // subtype would fail this cast.
                     if (workOrder is Incident)
                     {
-                        helpDesk.CloseIncident(this.DatabaseSession, (Incident)workOrder, statusClosed, workOrder.EnteredCompletionDate, technician, resolutionNote);
+                        helpDesk.CloseIncident(this.DatabaseSession, (Incident)workOrder, statusClosed, workOrder.EnteredCompletionDate, technician, note);
                     }
                     else
                     {
-                        helpDesk.CloseAssignment(this.DatabaseSession, (Assignment)workOrder, statusClosed, workOrder.EnteredCompletionDate, technician, resolutionNote, false);
+                        helpDesk.CloseAssignment(this.DatabaseSession, (Assignment)workOrder, statusClosed, workOrder.EnteredCompletionDate, technician, note, false);
                     }
 
                     PersistWorkOrder(workOrder);
@@ -520,10 +518,10 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                             rfc = changeManagement.GetRequestForChange(this.DatabaseSession, requestForChangeId);
                         }
 
-                        WorkOrderInfo wo;
+                        WorkOrderInfo workOrderInfo;
                         using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(this.ClientCredentials))
                         {
-                            wo = helpDesk.GetWorkOrderInfo(this.DatabaseSession, rfc.WorkOrderId);
+                            workOrderInfo = helpDesk.GetWorkOrderInfo(this.DatabaseSession, rfc.WorkOrderId);
                         }
 
                         // SingleOrDefault throws if the same reviewer appears in more than one
@@ -536,7 +534,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                             return JsonSuccessResult(new { requestClosed = true });
                         }
                         
-                        return JsonSuccessResult(new RequestForChangeDecisionDTO(decision, wo.Summary));
+                        return JsonSuccessResult(new RequestForChangeDecisionDTO(decision, workOrderInfo.Summary));
                     }
                     catch (RequestForChangeNotFoundException)
                     {
@@ -714,7 +712,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
         private static void DeleteAttachments(IdCollection workOrderIds)
         {
             ICollection<String> paths = FileStoragePath.GetFileStoragePaths(workOrderIds);
-            using (FileStorage fileStorage = FileStorageFactory.GetInstance((SecurityCredentials)null))
+            using (FileStorage fileStorage = FileStorageFactory.GetInstance(null))
             {
                 fileStorage.Delete("IncidentRepository", paths);
             }
@@ -731,11 +729,11 @@ namespace TrackIt.Application.Web.SelfService.Controllers
         {
             WorkOrder workOrder;
 
-            using (HelpDesk wsHelpDesk = HelpDeskFactory.GetInstance(this.ClientCredentials))
+            using (HelpDesk helpDesk = HelpDeskFactory.GetInstance(this.ClientCredentials))
             {
                 try
                 {
-                    workOrder = wsHelpDesk.GetWorkOrder(this.DatabaseSession, workOrderId, lockWorkOrder);
+                    workOrder = helpDesk.GetWorkOrder(this.DatabaseSession, workOrderId, lockWorkOrder);
                 }
                 catch (ObjectNotFoundException)
                 {
@@ -766,7 +764,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                     {
                         try
                         {
-                            wsHelpDesk.UnlockWorkOrder(this.DatabaseSession, workOrder);
+                            helpDesk.UnlockWorkOrder(this.DatabaseSession, workOrder);
                         }
                         catch (Exception ex)
                         {
