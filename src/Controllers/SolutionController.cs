@@ -117,7 +117,7 @@ namespace TrackIt.Application.Web.SelfService.Controllers
         [Compress]
         public ContentResult PrintSolution(int id)
         {
-            string url;
+            string content;
 
             try
             {
@@ -145,16 +145,16 @@ namespace TrackIt.Application.Web.SelfService.Controllers
                 var reportService = new ReportControllerService(this);
                 // The report is built after the database session is disposed; only the access
                 // check needs it.
-                url = reportService.CreateEmbeddedPdfReport("SOL_solution.rpt", "SOLUTION.SOLUTIONID", id);
+                content = reportService.CreateEmbeddedPdfReport("SOL_solution.rpt", "SOLUTION.SOLUTIONID", id);
             }
             catch (Exception e)
             {
                 // Every failure, including SolutionNotFound, is reported under the PrintSolution
                 // code.
-                url = this.BuildErrorHtmlReport(e, SelfServiceWebErrorCode.PrintSolution, id);
+                content = this.BuildErrorHtmlReport(e, SelfServiceWebErrorCode.PrintSolution, id);
             }
 
-            return this.Content(url);
+            return this.Content(content);
         }
 
         /// <summary>
